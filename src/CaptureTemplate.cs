@@ -53,7 +53,11 @@ namespace CameraRegistrationGui
         Still,
         Live,
         Capturing,
-        Off
+        Off,
+        FOUND,
+        HIGH_FOUND,
+        LOW_FOUND,
+        NOT_FOUND
     }
 
     public enum Abort
@@ -103,7 +107,7 @@ namespace CameraRegistrationGui
         HOMING,
         MANUALMOTION,
         ENGRAVING,
-        FOCUS,
+        AUTOFOCUS,
         QUIT,
         JOBESTIMATE,
         PROCESSJOB,
@@ -146,6 +150,25 @@ namespace CameraRegistrationGui
         Taught = 10,
         Default = 11
     };
+    public enum RegistrationFiducialTypes
+    {
+        IMAGE_PATTERN = FiducialTypes.GenCameraFid,
+        PART_CLASSIFIER = FiducialTypes.CameraFid,
+        FIDUCIAL_NOT_ASSIGNED = FiducialTypes.Default
+    }
+    public class RegistratoinTemplateRecord
+    {
+        public uint Count;
+        public int Result;
+        public double Angle;
+        public int[] Offset;
+
+        // Rotated template number count is turned by count steps of AngleIncrements.
+        public static double RotationAngle(uint count)
+        {
+            return count * RegistrationTemplateDefs.AngleIncrements;
+        }
+    }
     public struct CameraDevice
     {
         public int VideoDeviceNum;
@@ -156,5 +179,15 @@ namespace CameraRegistrationGui
         public String VideoDeviceName;
         public String IniPath;
         public int CaptureState;
+
+        public enum capState
+        {
+            normal = CameraRegistrationGui.CaptureState.Still,
+            live = CameraRegistrationGui.CaptureState.Live
+        }
+        public enum videoState
+        {
+            stopped = GraphFilterState.Stop
+        }
     }
 }

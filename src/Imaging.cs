@@ -10,7 +10,7 @@ namespace CameraRegistrationGui
 {
     public class Imaging : Capture
     {
-        private CameraDevice Camera = null;
+        private CameraDevice Camera;
         private System.IO.MemoryStream memoryStream = null;
         private Bitmap CapturedBitmap = null;
         private System.Drawing.Image imgCapturedImage = null;

@@ -105,7 +105,7 @@ namespace CameraRegistrationGui
             Camera.IniPath = sPelvebexIlsPath;
             // The mark template is stored per job. Without it no mark can be matched, so the form
             // offers to close.
-            string sPelvebexIlsFidPath = sPelvebexIlsPath + "Fiducial" + ucpCom.JobIndex + ".bmp";
+            string sPelvebexIlsFidPath = sPelvebexIlsPath + "fiducial" + ucpCom.JobIndex + ".bmp";
 
             // show error if registration mark capture param has not been setup
             if (!File.Exists(sPelvebexIlsFidPath))
@@ -273,7 +273,7 @@ namespace CameraRegistrationGui
             else
             {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                string sPelvebexIlsFidPath = Camera.IniPath + "Fiducial" + ucpCom.JobIndex + ".bmp";
+                string sPelvebexIlsFidPath = Camera.IniPath + "fiducial" + ucpCom.JobIndex + ".bmp";
                 if (File.Exists(sPelvebexIlsFidPath))
                 {
                     ToggleImage(false);

@@ -12,6 +12,23 @@ namespace CameraRegistrationGui
     public class UCPCom
     {
         /// <summary>
+        /// Engraver states the form tests EngraverState against.
+        /// </summary>
+        public enum EngraverStates
+        {
+            IDLE = State.IDLE,
+            INITIALIZING = State.INITIAL
+        }
+
+        /// <summary>
+        /// Packet headers.
+        /// </summary>
+        public enum PacketHeader
+        {
+            SET_FID_INFO
+        }
+
+        /// <summary>
         /// Pipe timeout.
         /// </summary>
         private const uint pipetimeout = 40;
