@@ -1210,8 +1210,8 @@ namespace CameraRegistrationGui
                 }
             }
 
-            // OrderByDescending puts the highest score first, and only that first record is used.
-            var sortedList = templateList.Cast<RegistratoinTemplateRecord>().OrderByDescending(record => record.Result);
+            // OrderBy puts the lowest (best) score first, and only that first record is used.
+            var sortedList = templateList.Cast<RegistratoinTemplateRecord>().OrderBy(record => record.Result);
             foreach (var item in sortedList)
             {
                 var end = 0;

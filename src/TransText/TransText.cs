@@ -212,11 +212,11 @@ namespace CameraRegistrationGui.TransText
             int nEnd = strTable.Length;
             IntPtr ipTable = Marshal.AllocHGlobal(2 * nEnd + 2);
             Marshal.Copy(strTable.ToCharArray(), 0, ipTable, nEnd);
-            Marshal.Copy(wzNull, 0, (IntPtr)((int)ipTable + (2 * nEnd)), 1);
+            Marshal.Copy(wzNull, 0, ipTable + (2 * nEnd), 1);
             nEnd = strParam.Length;
             IntPtr ipParam = Marshal.AllocHGlobal(2 * nEnd + 2);
             Marshal.Copy(strParam.ToCharArray(), 0, ipParam, nEnd);
-            Marshal.Copy(wzNull, 0, (IntPtr)((int)ipParam + (2 * nEnd)), 1);
+            Marshal.Copy(wzNull, 0, ipParam + (2 * nEnd), 1);
             int nVal = GetLangOption(m_nConnID, ipTable, ipParam);
             Marshal.FreeHGlobal(ipParam);
             Marshal.FreeHGlobal(ipTable);
@@ -336,9 +336,9 @@ namespace CameraRegistrationGui.TransText
                         int nMax = nLen+4;
                         IntPtr ipText = Marshal.AllocHGlobal(2 * nMax + 2);
                         Marshal.Copy(strText.ToCharArray(), 0, ipText, nLen);
-                        Marshal.Copy(wzNull, 0, (IntPtr)((int)ipText + (2 * nLen)), 1);
+                        Marshal.Copy(wzNull, 0, ipText + (2 * nLen), 1);
                         nLen = ModTextString(nTextID, ipText, nMax);
-                        char[] chText = new char[nLen+1];
+                        char[] chText = new char[nLen];
                         Marshal.Copy(ipText, chText, 0, nLen);
                         strText = new String(chText);
                         Marshal.FreeHGlobal(ipText);
@@ -596,7 +596,7 @@ namespace CameraRegistrationGui.TransText
                 IntPtr ipParams = Marshal.AllocHGlobal(2 * nBytes + 2); 
                 Thread.Sleep(m_nMaxStrLen);
                 Marshal.Copy(strParams.ToCharArray(), 0, ipParams, nBytes);
-	            Marshal.Copy(wzNull, 0, (IntPtr)((int)ipParams + (2 * nBytes)), 1);
+	            Marshal.Copy(wzNull, 0, ipParams + (2 * nBytes), 1);
 
                 //
                 // try current and application directory for database
@@ -611,7 +611,7 @@ namespace CameraRegistrationGui.TransText
                 nBytes = strOds.Length; 
                 IntPtr ipOds = Marshal.AllocHGlobal(2 * nBytes + 2); 
                 Marshal.Copy(strOds.ToCharArray(), 0, ipOds, nBytes);
-	            Marshal.Copy(wzNull, 0, (IntPtr)((int)ipOds + (2 * nBytes)), 1);
+	            Marshal.Copy(wzNull, 0, ipOds + (2 * nBytes), 1);
 
                 m_nConnID = TextInit(ipOds);
                 if (m_nConnID == 0)
@@ -632,7 +632,7 @@ namespace CameraRegistrationGui.TransText
                 nBytes = strKey.Length;
                 IntPtr ipKey = Marshal.AllocHGlobal(2 * nBytes + 2); 
                 Marshal.Copy(strKey.ToCharArray(), 0, ipKey, nBytes);
-	            Marshal.Copy(wzNull, 0, (IntPtr)((int)ipKey + (2 * nBytes)), 1);
+	            Marshal.Copy(wzNull, 0, ipKey + (2 * nBytes), 1);
                 CheckManifest(m_nConnID, ipKey);
 
                 Thread.Sleep(m_nMaxStrLen);

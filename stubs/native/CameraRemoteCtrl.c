@@ -6,6 +6,7 @@
    It keeps the machine's state, carriage and marks and answers UCPCom's calls from them. Events
    wait in a queue that GetEvent empties; PipeConnected also goes through the registered
    callback. Each command that reaches the machine is printed on stderr with its values. */
+#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -23,6 +24,7 @@ static int fid_dim[2], camera_offset[2], pix_dim[2], carriage[2];
 static int reference[8], found[8], system_offset[2];
 static int undo_reference[8], undo_found[8], undo_system_offset[2], undo_count, undo_light, undo_type;
 static int events[64], event_count;
+static pthread_mutex_t event_lock = PTHREAD_MUTEX_INITIALIZER; /* UCPCom calls from its poll and its callers */
 static int walk_mark = -1, walk_event;
 
 #define LOG(...) (fprintf(stderr, "engraver: " __VA_ARGS__), fputc('\n', stderr))
@@ -71,8 +73,10 @@ static void load_job(void)
 
 static void raise_event(int event)
 {
+    pthread_mutex_lock(&event_lock);
     if (event_count < 64)
         events[event_count++] = event;
+    pthread_mutex_unlock(&event_lock);
 }
 
 /* Moves the carriage so that the camera is over mark n. */
@@ -120,10 +124,13 @@ int UpdateDeviceInfo(void) { return pipe_up; }
 
 int GetEvent(void)
 {
-    if (event_count == 0)
-        return 0;
-    int event = events[0];
-    memmove(events, events + 1, --event_count * sizeof events[0]);
+    int event = 0;
+    pthread_mutex_lock(&event_lock);
+    if (event_count > 0) {
+        event = events[0];
+        memmove(events, events + 1, --event_count * sizeof events[0]);
+    }
+    pthread_mutex_unlock(&event_lock);
     return event;
 }
 

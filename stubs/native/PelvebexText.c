@@ -42,13 +42,13 @@ int ModTextString(int text_id, uint16_t *text, int chars)
         else if (cap == 0x80000000 || cap == 0xC0000000)
             text[i] = towlower(text[i]);
     }
-    if ((flags & 0x04000000) && len + 1 < chars) {
+    if ((flags & 0x04000000) && len < chars) {
         for (int i = len; i > 0; i--)
             text[i] = text[i - 1];
         text[0] = '&';
         len++;
     }
-    for (const char *s = suffix[(flags & 0x38000000) >> 27]; *s && len + 1 < chars; s++)
+    for (const char *s = suffix[(flags & 0x38000000) >> 27]; *s && len < chars; s++)
         text[len++] = *s;
     text[len] = 0;
     return len;
