@@ -73,6 +73,8 @@ static void load_job(void)
 
 static void raise_event(int event)
 {
+    static const char *names[] = { "", "JobComplete", "", "", "", "PipeConnected", "", "", "FastMatch", "", "Find", "FidLocated", "CameraCal" };
+    LOG("event %s", names[event]);
     pthread_mutex_lock(&event_lock);
     if (event_count < 64)
         events[event_count++] = event;
