@@ -28,8 +28,10 @@ static int match_template(const uint16_t *template_file, const uint16_t *source_
                 long sum = 0;
                 for (int j = 0; j < th && sum < best; j++) {
                     const unsigned char *row = s + (long)(y + j) * sw + x, *trow = t + (long)j * tw;
+                    int row_sum = 0;
                     for (int i = 0; i < tw; i++)
-                        sum += abs(row[i] - trow[i]);
+                        row_sum += abs(row[i] - trow[i]);
+                    sum += row_sum;
                 }
                 if (sum < best) {
                     best = sum;
