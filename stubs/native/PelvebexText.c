@@ -1,8 +1,9 @@
 /* Stand-in for PelvebexText.dll, the maker's text database, which reads an .ods table; that
    reader is not rebuilt. There is no text table here: TextInit gives a connection when the table
    file exists, no text or option is found (TransText then uses its built-in English), the
-   language is kept, CheckManifest refuses, and ModTextString applies the format flags of
-   src/TransText/Trans_Text.cs to the text it is given. Strings are UTF-16. */
+   language given to InitTextData or SetTextLang is kept, CheckManifest refuses, and
+   ModTextString applies the format flags of src/TransText/Trans_Text.cs to the text it is
+   given. Strings are UTF-16. */
 #include <stdio.h>
 #include <unistd.h>
 #include <wctype.h>
@@ -20,7 +21,7 @@ unsigned int TextInit(const uint16_t *ods_path)
 int TextClose(unsigned int connection) { return 0; }
 int SetOffsets(unsigned int connection, int cat_offset, int mat_offset) { return 0; }
 int CheckManifest(unsigned int connection, const uint16_t *password) { return 0; }
-int InitTextData(unsigned int connection, int lang, int default_lang, const int *ranges, const uint16_t *tables) { return 0; }
+int InitTextData(unsigned int connection, int lang, int default_lang, const int *ranges, const uint16_t *tables) { language = lang; return 0; }
 int GetLangOption(unsigned int connection, const uint16_t *table, const uint16_t *param) { return 0; }
 int GetTextString(unsigned int connection, int id, uint16_t *text, int text_max) { return 0; }
 int GetSystemString(unsigned int connection, int lang, unsigned int id, uint16_t *text, int text_max) { return 0; }
