@@ -7,10 +7,10 @@ using System.Runtime.InteropServices;
 
 namespace DirectShowLib
 {
-    public enum PinDirection { Input, Output }
+    public enum PinDirection { Input }
     public enum FilterState { Stopped, Paused, Running }
-    public enum OABool { False, True }
-    public enum VideoControlFlags { None, Trigger }
+    public enum OABool { True }
+    public enum VideoControlFlags { Trigger }
 
     [Flags]
     public enum WindowStyle { Child = 1, ClipSiblings = 2, ClipChildren = 4 }
