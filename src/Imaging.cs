@@ -114,7 +114,17 @@ namespace CameraRegistrationGui
             }
             else
             {
-                VideoBitmap = new Bitmap(this.Width, this.Height, this.Stride, PixelFormat.Format24bppRgb, m_ipBuffer);
+                // The rows are copied in through LockBits: Mono's GDI+ reads a 24-bit buffer handed
+                // to the Bitmap constructor as 4 bytes a pixel, and the buffer is freed below.
+                VideoBitmap = new Bitmap(this.Width, this.Height, PixelFormat.Format24bppRgb);
+                BitmapData bits = VideoBitmap.LockBits(new Rectangle(0, 0, this.Width, this.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                byte[] row = new byte[this.Stride];
+                for (int y = 0; y < this.Height; y++)
+                {
+                    Marshal.Copy(m_ipBuffer + y * this.Stride, row, 0, this.Stride);
+                    Marshal.Copy(row, 0, bits.Scan0 + y * bits.Stride, this.Stride);
+                }
+                VideoBitmap.UnlockBits(bits);
                 Console.Write("bitmap {0} {1} {2}\n",Width, Height, VideoBitmap);
                 VideoBitmap.RotateFlip(RotateFlipType.Rotate180FlipX);
                 Console.Write("save snap shot {0} {1}\n", Camera.IniPath, m_ipBuffer);

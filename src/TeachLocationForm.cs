@@ -227,6 +227,7 @@ namespace CameraRegistrationGui
                     if (Camera.VideoDeviceName == imaging.VideoDevice)
                     {
                         Camera.CaptureState = (int)CameraDevice.capState.live;
+                        ucpCom.CameraImaging = imaging;
                         videoPictureBox.BringToFront();
                         teachPictureBox.SendToBack();
                         bSuspendButtons = false;

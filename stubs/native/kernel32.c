@@ -1,9 +1,13 @@
 /* Stand-in for the Windows kernel32 calls that CameraRegistrationGui makes: INI files
    (GetPrivateProfileString/Int, WritePrivateProfileString) read and write real files, a named
    mutex is a lock file held with flock, and GetTickCount, RtlMoveMemory do what they say.
+   fopen takes '\' as '/', as Windows' C runtime does: GDI+ (libgdiplus here) opens the program's
+   Windows paths, such as the snapshot Imaging saves, with it.
    Mono maps kernel32.dll into its own process, so this library is preloaded into mono
    (LD_PRELOAD) and its symbols are found there. */
+#define _GNU_SOURCE
 #include <ctype.h>
+#include <dlfcn.h>
 #include <fcntl.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -16,6 +20,16 @@
 #include "winpath.h"
 
 static __thread unsigned int last_error;
+
+FILE *fopen(const char *path, const char *mode)
+{
+    static FILE *(*real_fopen)(const char *, const char *);
+    char mapped[4096];
+    if (!real_fopen)
+        real_fopen = (FILE *(*)(const char *, const char *))dlsym(RTLD_NEXT, "fopen");
+    win_path(mapped, sizeof mapped, path);
+    return real_fopen(mapped, mode);
+}
 
 static char *read_file(const char *path)
 {

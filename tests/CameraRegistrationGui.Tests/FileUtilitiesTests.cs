@@ -22,13 +22,17 @@ namespace CameraRegistrationGui.Tests
         }
 
         [Fact]
-        public void CameraIniSaysNoCameraHere()
+        public void CameraIniSaysWhetherTheCameraIsAttached()
         {
             using (var machine = new Machine(connect: false))
             {
+                var path = Path.Combine(machine.Data, "ULSDAT", "camera.ini");
                 new FileUtilities().WriteCameraDeviceIni(false);
-                var ini = File.ReadAllText(Path.Combine(machine.Data, "ULSDAT", "camera.ini"));
-                Assert.Equal("[SETTINGS]\nCamera=0\n", ini);
+                Assert.Equal("[SETTINGS]\nCamera=0\n", File.ReadAllText(path));
+
+                System.Environment.SetEnvironmentVariable("CRG_CAMERA_IMAGE", machine.Ils("fiducial3.bmp"));
+                new FileUtilities().WriteCameraDeviceIni(false);
+                Assert.Equal("[SETTINGS]\nCamera=1\nCameraName=Videology USB-C Camera\nVersion=1.0.0\n", File.ReadAllText(path));
             }
         }
 

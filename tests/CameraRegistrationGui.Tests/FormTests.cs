@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -24,6 +26,23 @@ namespace CameraRegistrationGui.Tests
             var form = new TeachLocationForm(new Point(0, 0), camera, "", machine.Ucp);
             dialogs = Machine.AnswerDialogs(form.Show);
             return form;
+        }
+
+        // The camera sees a 704 x 480 picture with the job's mark template centred at (300, 280),
+        // an offset of (52, -40) from the view's centre.
+        private static TeachLocationForm OpenWithCamera(Machine machine)
+        {
+            Machine.SaveImage(machine.Ils("fiducial3.bmp"), 30, 30, MarkFindingTests.MarkAt(15, 15, 0));
+            Machine.SaveImage(Path.Combine(machine.Data, "camera.bmp"), 704, 480, MarkFindingTests.MarkAt(300, 280, 0));
+            Environment.SetEnvironmentVariable("CRG_CAMERA_IMAGE", Path.Combine(machine.Data, "camera.bmp"));
+            return Open(machine, false);
+        }
+
+        private static void GotoAndCapture(Machine machine, TeachLocationForm form, Point carriage)
+        {
+            Click(form, "nextButton");
+            Assert.True(Machine.Wait(() => machine.Ucp.CarriageLocationX == carriage.X && machine.Ucp.CarriageLocationY == carriage.Y));
+            Click(form, "captureButton");
         }
 
         private static void Click(TeachLocationForm form, string button)
@@ -75,6 +94,62 @@ namespace CameraRegistrationGui.Tests
                 }
                 Assert.Equal("Carriage Location X: 13640  Y: 12050    Registration Mark: 3", Machine.Field<Label>(form, "carriageLabel1").Text);
                 Assert.Equal("Registration Mark Location X: 15000  Y: 12000", Machine.Field<Label>(form, "fidLocationLabel1").Text);
+                Click(form, "BtnClose");
+            }
+        }
+
+        [Fact]
+        public void CaptureLocationGrabsTheCameraAndShowsTheMarksNewLocation()
+        {
+            using (var machine = new Machine())
+            {
+                var form = OpenWithCamera(machine);
+                GotoAndCapture(machine, form, new Point(3640, 4050));
+                Assert.True(File.Exists(machine.Ils("snapshot.bmp")));
+                // Carriage 3640 + camera offset 1360 + 52 * 0.745; 4050 - 50 - 40 * 0.833.
+                Assert.True(Machine.Wait(() => Machine.Field<Label>(form, "newFiducialLocation1").Text == "New registration mark X: 5038  Y: 3967"));
+                Click(form, "BtnClose");
+            }
+        }
+
+        [Fact]
+        public void SaveSendsTheCapturedLocationsToTheEngraver()
+        {
+            using (var machine = new Machine())
+            {
+                var form = OpenWithCamera(machine);
+                // The first mark's shift of (38, -33) carries on to the later marks.
+                foreach (var carriage in new[] { new Point(3640, 4050), new Point(13678, 4017), new Point(13678, 12017) })
+                    GotoAndCapture(machine, form, carriage);
+                var save = Machine.Field<Button>(form, "saveButton");
+                Assert.True(Machine.Wait(() => save.Enabled));
+
+                var texts = Machine.AnswerDialogs(save.PerformClick);
+                Assert.Equal(new[] { "Do you want to check capture results?\n" }, texts);
+                var ucp = machine.Ucp;
+                ucp.RequestRegInfo();
+                var expected = new[] { new Point(5038, 3967), new Point(15076, 3934), new Point(15076, 11934) };
+                for (int n = 0; n < 3; n++)
+                {
+                    ucp.FidOrder = n;
+                    Assert.Equal(expected[n], new Point(ucp.ReferenceFidLocationX, ucp.ReferenceFidLocationY));
+                }
+                Click(form, "BtnClose");
+            }
+        }
+
+        [Fact]
+        public void EngraversMarkEventsAreAnsweredWithGrabsFromTheLiveCamera()
+        {
+            using (var machine = new Machine())
+            {
+                var form = OpenWithCamera(machine);
+                var ucp = machine.Ucp;
+                Assert.True(ucp.Start());
+                Assert.True(Machine.Wait(() => ucp.EngraverState == (int)State.ENGRAVING));
+                Assert.True(Machine.Wait(() => ucp.EngraverState == (int)State.IDLE));
+                Assert.Equal(new Point(52, -40), ucp.FidOffset);
+                Assert.True(File.Exists(machine.Ils("snapshot.bmp")));
                 Click(form, "BtnClose");
             }
         }

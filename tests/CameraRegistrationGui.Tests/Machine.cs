@@ -32,6 +32,7 @@ namespace CameraRegistrationGui.Tests
             File.WriteAllText(Path.Combine(Data, "job.ini"), "[JOB]\n" + job);
             Environment.SetEnvironmentVariable("CRG_APPDATA", Data);
             Environment.SetEnvironmentVariable("CRG_JOB_FILE", Path.Combine(Data, "job.ini"));
+            Environment.SetEnvironmentVariable("CRG_CAMERA_IMAGE", null);
             if (connect)
             {
                 Ucp = new UCPCom();

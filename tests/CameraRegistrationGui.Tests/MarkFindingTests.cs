@@ -18,7 +18,7 @@ namespace CameraRegistrationGui.Tests
         }
 
         // A 30 x 30 textured mark whose centre is at (cx, cy) in a white snapshot, brighter by lift.
-        private static Func<int, int, int> MarkAt(int cx, int cy, int lift)
+        internal static Func<int, int, int> MarkAt(int cx, int cy, int lift)
         {
             return (x, y) => Math.Abs(x - cx) < 15 && Math.Abs(y - cy) < 15 ? Texture[(y - cy + 15) * 30 + x - cx + 15] + lift : 255;
         }
