@@ -12,7 +12,7 @@ namespace DirectShowLib
 {
     public enum PinDirection { Input }
     public enum FilterState { Stopped, Paused, Running }
-    public enum OABool { True = -1 }
+    public enum OABool { True }
     public enum VideoControlFlags { Trigger = 1 }
 
     [Flags]
