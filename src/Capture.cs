@@ -186,7 +186,7 @@ namespace CameraRegistrationGui
                 DsError.ThrowExceptionForHR(hr);
 
                 // Find the still pin
-                m_pinStill = DsFindPin.ByCategory(baseGrabFlt, PinCategory.VideoPort, 0);
+                m_pinStill = DsFindPin.ByCategory(baseGrabFlt, PinCategory.Still, 0);
 
                 // Fall back to the preview pin
                 if (m_pinStill == null)
@@ -374,7 +374,8 @@ namespace CameraRegistrationGui
             VideoInfoHeader videoInfoHeader = (VideoInfoHeader)Marshal.PtrToStructure(media.formatPtr, typeof(VideoInfoHeader));
             m_videoWidth = videoInfoHeader.BmiHeader.Width;
             m_videoHeight = videoInfoHeader.BmiHeader.Height;
-            m_stride = m_videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8);
+            // Rows of a DIB are padded to whole 4-byte words.
+            m_stride = (m_videoWidth * (videoInfoHeader.BmiHeader.BitCount / 8) + 3) & ~3;
 
             DsUtils.FreeAMMediaType(media);
             media = null;

@@ -263,6 +263,8 @@ namespace CameraRegistrationGui
         public CustomButton()
         {
             InitializeComponent();
+            // Disposed with the button.
+            components.Add(ToolTip);
         }
 
         #endregion
@@ -355,6 +357,7 @@ namespace CameraRegistrationGui
                 // Centred on the middle point of the control, using both horizontal and vertical
                 // centre alignment.
                 g.DrawString(Text, Font, brush2, Width / 2, Height / 2, format);                              
+                format.Dispose();
             }
 
             #endregion
@@ -391,6 +394,7 @@ namespace CameraRegistrationGui
             #endregion
 
             brush1.Dispose();
+            brush2.Dispose();
 
             WasFocused = Focused;
 

@@ -212,14 +212,14 @@ namespace CameraRegistrationGui
             try
             {
                 hAppMutex = CreateMutex(IntPtr.Zero, false, strWndClass);
-                if (GetLastError() == 183)
+                if (Marshal.GetLastWin32Error() == 183)
                 {
                     IntPtr hWnd = FindWindow(null, strWndClass);
                     if (hWnd != IntPtr.Zero)
                     {
-                        // 0x7 Minimize the window
+                        // WM_SYSCOMMAND (0x112) with SC_MINIMIZE (0xF020) minimizes the window
                         HandleRef handleRef = new HandleRef(null, hWnd);
-                        PostMessage(handleRef, 7, IntPtr.Zero, IntPtr.Zero);
+                        PostMessage(handleRef, 0x112, (IntPtr)0xF020, IntPtr.Zero);
 
                         //CloseHandle the handle
                         CloseHandle(hAppMutex);

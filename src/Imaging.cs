@@ -42,6 +42,7 @@ namespace CameraRegistrationGui
                 // no video device found on system
                 nCaptureState = 5;
                 Dispose();
+                return;
             }
 
             //state the initialized capture object 
@@ -108,7 +109,7 @@ namespace CameraRegistrationGui
                 Marshal.FreeCoTaskMem(m_ipBuffer); m_ipBuffer = IntPtr.Zero;
             }
             m_ipBuffer = base.SnapShot();
-            if (m_ipBuffer == null)
+            if (m_ipBuffer == IntPtr.Zero)
             {
                 return isCapturesnapshot;
             }
@@ -148,14 +149,14 @@ namespace CameraRegistrationGui
             }
         }
 
-        public bool DrawStillImage(System.Drawing.Image newImage)
+        public bool DrawStillImage(ref System.Drawing.Image newImage)
         {
             bool bImageDrawn = false;
             string strFileName = Camera.IniPath + "snapshot.bmp";
             if (System.IO.File.Exists(strFileName))
             {
                 int offset = (int)0;
-                int count = Camera.VideoWidth * Camera.VideoHeight * 3;
+                int count = (int)new FileInfo(strFileName).Length;
 
                 FileStream fstream = new FileStream(strFileName,FileMode.Open, FileAccess.Read);
                 // Create a byte array of correct size
@@ -171,7 +172,9 @@ namespace CameraRegistrationGui
 
                     if (memoryStream != null)
                     {
-                        newImage = Image.FromStream(memoryStream);
+                        // A copy, so that the image outlives the stream it is read from.
+                        using (Image streamImage = Image.FromStream(memoryStream))
+                            newImage = new Bitmap(streamImage);
                         memoryStream.Dispose(); 
                         memoryStream=null;
                         bImageDrawn = true;

@@ -115,6 +115,7 @@ namespace CameraRegistrationGui
                 if (result == (int)System.Windows.Forms.DialogResult.OK)
                 {
                     CloseButton1.PerformClick();
+                    return;
                 }
             }
             
@@ -153,10 +154,9 @@ namespace CameraRegistrationGui
             FidLoc.Y = ucpCom.ReferenceFidLocationY;
             strCarriageText = strRegistrationMarkStatus + "X: " + ucpCom.CarriageLocationX +
                 "  Y: " + ucpCom.CarriageLocationY + "    Registration Mark:";
-            // Room for two ints per mark. An order of 0 or 1 falls back to 4 marks (8 ints), and
-            // an order of 3 gives 6 ints. Indexing in StoreNewFidLocation and saveButton_Click
-            // must stay within this.
-            int nOrder = (ucpCom.FidOrder > 1) ? ucpCom.FidOrder : 4;
+            // Room for two ints per mark, for at least 4 marks (8 ints). Indexing in
+            // StoreNewFidLocation and saveButton_Click must stay within this.
+            int nOrder = (ucpCom.FidCount > 4) ? ucpCom.FidCount : 4;
             NewFidLoc = new int[nOrder * 2];
 
             // Reset after sizing the array, so the first goto starts at the first mark.
@@ -275,18 +275,20 @@ namespace CameraRegistrationGui
             {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                 string sPelvebexIlsFidPath = Camera.IniPath + "fiducial" + ucpCom.JobIndex + ".bmp";
-                if (File.Exists(sPelvebexIlsFidPath))
+                // Without live video (no camera) no snapshot is taken, so there is nothing to locate.
+                if (File.Exists(sPelvebexIlsFidPath) && imaging.ImCaptureState == (int)CameraDevice.capState.live)
                 {
                     ToggleImage(false);
                     // Both match requests run before StoreNewFidLocation, which reads the offset
                     // they return.
                     ucpCom.MatchFiducialOffsetRequest(nFidType);
                     ucpCom.FastMatchFiducialOffsetRequest(nFidType);
-                    StoreNewFidLocation();
+                    bool bStored = StoreNewFidLocation();
                     teachPictureBox.Invalidate();
                     // Records how many marks have been captured. The save checks compare this with
-                    // FidCount.
-                    nCaptureCount = ucpCom.FidOrder;
+                    // FidCount. A mark that could not be located is not counted.
+                    if (bStored)
+                        nCaptureCount = ucpCom.FidOrder;
                 }
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
@@ -361,7 +363,7 @@ namespace CameraRegistrationGui
             }
         }
 
-        private void StoreNewFidLocation()
+        private bool StoreNewFidLocation()
         {
             // The found centre is the view centre minus the match offset. With the 704 x 480 view
             // and an offset of (52, -40), the crosshair goes to (300, 280). It must lie strictly
@@ -407,12 +409,13 @@ namespace CameraRegistrationGui
                 // The mark number shown is one-based and is not allowed past FidCount.
                 index = index + 1 > ucpCom.FidCount ? index : index + 1;
                 strStatusText = "Status - Store registration mark number: " + index + "  X:" + locX + " Y:" + locY;
-
+                return true;
             }
             else
             {
                 CameraMessageBox msgBox = new CameraMessageBox();
                 int result = msgBox.MessageBoxError("Error", "Could not locate registration mark,\nexit and follow registration mark setup\n", 0);
+                return false;
             }
         }
 

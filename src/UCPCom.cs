@@ -54,6 +54,11 @@ namespace CameraRegistrationGui
         private static System.Timers.Timer aTimer;
 
         /// <summary>
+        /// Held while a timer tick runs.
+        /// </summary>
+        private static readonly object tickLock = new object();
+
+        /// <summary>
         /// The n event.
         /// </summary>
         private static RemoteEvents nEvent = RemoteEvents.NoEvent;
@@ -410,40 +415,54 @@ namespace CameraRegistrationGui
         /// </param>
         private void OnRetreiveStatus(object source, System.Timers.ElapsedEventArgs e)
         {
-            if (!m_bPipeConnected)
+            // A tick that comes while the last one still runs (a grab and match can take longer
+            // than the interval) is skipped, so ticks never run side by side.
+            if (!System.Threading.Monitor.TryEnter(tickLock))
             {
-                // While disconnected the tick counter still runs, so after more than pipetimeout
-                // ticks (40 ticks of 100 ms, about 4 seconds) the pipe is treated as connected
-                // even without a PipeConnected event.
-                m_bPipeConnected = (Event == RemoteEvents.PipeConnected || nPrevEvent == RemoteEvents.PipeConnected || nTimer > pipetimeout) ? true : false;
-            }
-            else
-            {
-                // Status is read before events so that EventListener decides on this tick's
-                // machine state, busy and ready flags.
-                this.RetrievePeriodicStatus();
-                this.RetrievePeriodicRequests();
-                this.EventListener();
-                // Device info and carriage position are refreshed on every tenth tick only, about
-                // once a second at the 100 ms interval.
-                if (nTimer % 10 == 0)
-                {
-                    // A failed device info update is the only trigger for dropping and rebuilding
-                    // the pipe.
-                    if (!UpdateDeviceInfo())
-                    {
-                        this.ReconnectUcpPipe();
-                    }
-                    else
-                    {
-                        GetCarriageLocation(CarriageXY);
-                    }
-                }
+                return;
             }
 
-            // nTimer is shared by the connect timeout and the once-per-ten-ticks refresh;
-            // ReconnectUcpPipe sets it back to zero.
-            nTimer++;
+            try
+            {
+                if (!m_bPipeConnected)
+                {
+                    // While disconnected the tick counter still runs, so after more than pipetimeout
+                    // ticks (40 ticks of 100 ms, about 4 seconds) the pipe is treated as connected
+                    // even without a PipeConnected event.
+                    m_bPipeConnected = (Event == RemoteEvents.PipeConnected || nPrevEvent == RemoteEvents.PipeConnected || nTimer > pipetimeout) ? true : false;
+                }
+                else
+                {
+                    // Status is read before events so that EventListener decides on this tick's
+                    // machine state, busy and ready flags.
+                    this.RetrievePeriodicStatus();
+                    this.RetrievePeriodicRequests();
+                    this.EventListener();
+                    // Device info and carriage position are refreshed on every tenth tick only, about
+                    // once a second at the 100 ms interval.
+                    if (nTimer % 10 == 0)
+                    {
+                        // A failed device info update is the only trigger for dropping and rebuilding
+                        // the pipe.
+                        if (!UpdateDeviceInfo())
+                        {
+                            this.ReconnectUcpPipe();
+                        }
+                        else
+                        {
+                            GetCarriageLocation(CarriageXY);
+                        }
+                    }
+                }
+
+                // nTimer is shared by the connect timeout and the once-per-ten-ticks refresh;
+                // ReconnectUcpPipe sets it back to zero.
+                nTimer++;
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(tickLock);
+            }
         }
 
         /// <summary>
@@ -1011,6 +1030,7 @@ namespace CameraRegistrationGui
         /// </returns>
         public bool FindFiducialOffsetRequest()
         {
+           bool bFound = true;
            // With rotated templates set, the rotation search does the match and sends the offset
            // by itself.
            if (RegistrationTemplateDefs.MultipleRotTemplates)
@@ -1022,22 +1042,21 @@ namespace CameraRegistrationGui
                 var filutil = new FileUtilities();
                 var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
                 strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
-                var jobFile = strFidName.ToCharArray();
+                var jobFile = (strFidName + "\0").ToCharArray();
                 strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
                 var sourcefile = exedir + "snapshot.bmp";
-                var sourceFidFile = sourcefile.ToCharArray();
+                var sourceFidFile = (sourcefile + "\0").ToCharArray();
                 this.AngleOfRotation = 0;
                 FidDimXY[0] = m_FidDimension.X;
                 FidDimXY[1] = m_FidDimension.Y;
 
 
-                // The return value is ignored; whatever FindFiducial leaves in FidParams is used
-                // and always reported as FOUND.
-                FindFiducial(jobFile, sourceFidFile, FidParams, FidDimXY, PixDimXY, FidType);
+                // A failed find is reported as NOT_FOUND.
+                bFound = FindFiducial(jobFile, sourceFidFile, FidParams, FidDimXY, PixDimXY, FidType);
 
                 this.XYOff.X = FidParams[0];
                 this.XYOff.Y = FidParams[1];
-                uint nScratchStatus = (uint)CaptureState.FOUND;
+                uint nScratchStatus = bFound ? (uint)CaptureState.FOUND : (uint)CaptureState.NOT_FOUND;
                 this.nFidCaptureState = (int)nScratchStatus;
                 // Offsets are not sent while the engraver is in ABORT, but the local offset and
                 // capture state are still updated.
@@ -1047,7 +1066,7 @@ namespace CameraRegistrationGui
                 }
              }
 
-            return true;
+            return bFound;
         }
 
         /// <summary>
@@ -1066,11 +1085,10 @@ namespace CameraRegistrationGui
             // Image pattern and part classifier types share one camera template file; every other
             // type uses a template per job index.
             strFidName = isRegPELVEBEX ? exedir + "camerafiducial.bmp" : exedir + "fiducial" + m_JobIndex + ".bmp";
-            var jobFile = strFidName.ToCharArray();
+            var jobFile = (strFidName + "\0").ToCharArray();
             var sourcefile = exedir + "snapshot.bmp";
-            var sourceFidFile = sourcefile.ToCharArray();
-            MatchFiducial(jobFile, sourceFidFile, this.FidParams);
-            this.nFidCaptureState = (int)CaptureState.FOUND;
+            var sourceFidFile = (sourcefile + "\0").ToCharArray();
+            this.nFidCaptureState = MatchFiducial(jobFile, sourceFidFile, this.FidParams) ? (int)CaptureState.FOUND : (int)CaptureState.NOT_FOUND;
 
             this.XYOff.X = this.FidParams[0];
             this.XYOff.Y = this.FidParams[1];
@@ -1096,15 +1114,16 @@ namespace CameraRegistrationGui
             var isRegPELVEBEX = nFidType == (int)RegistrationFiducialTypes.IMAGE_PATTERN ||
                            nFidType == (int)RegistrationFiducialTypes.PART_CLASSIFIER;
             strFidName = isRegPELVEBEX ? exedir + "camerafiducial.bmp" : exedir + "fiducial" + m_JobIndex + ".bmp";
-            var jobFile = strFidName.ToCharArray();
+            var jobFile = (strFidName + "\0").ToCharArray();
             var sourcefile = exedir + "snapshot.bmp";
-            var sourceFidFile = sourcefile.ToCharArray();
+            var sourceFidFile = (sourcefile + "\0").ToCharArray();
             this.AngleOfRotation = 0;
-            FastMatch(jobFile, sourceFidFile, this.FidParams);
+            bool bMatched = FastMatch(jobFile, sourceFidFile, this.FidParams);
 
             // FidParams[2] is a match score where lower is better, for example 10 gives
             // HIGH_FOUND, 15 gives FOUND, 25 or 35 give LOW_FOUND and 40 or more gives NOT_FOUND.
-            this.nFidCaptureState = this.FidParams[2] <= 12
+            // A failed match gives NOT_FOUND.
+            this.nFidCaptureState = !bMatched ? (int)CaptureState.NOT_FOUND : this.FidParams[2] <= 12
                                         ? (int)CaptureState.HIGH_FOUND
                                         : this.FidParams[2] <= 18
                                               ? (int)CaptureState.FOUND
@@ -1160,7 +1179,7 @@ namespace CameraRegistrationGui
             // A zero fiducial dimension falls back to 100 pixels on that axis.
             FidDimXY[0] = m_FidDimension.X == 0 ? 100 : m_FidDimension.X;
             FidDimXY[1] = m_FidDimension.Y == 0 ? 100 : m_FidDimension.Y;
-            var jobFile = strFidName.ToCharArray();
+            var jobFile = (strFidName + "\0").ToCharArray();
             // No source file is passed, so the template is produced from input the DLL gathers
             // itself.
             char[] sourceFidFile = null;
@@ -1179,8 +1198,8 @@ namespace CameraRegistrationGui
             var filutil = new FileUtilities();
             var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
             var sourcefile = exedir + "snapshot.bmp";
-            var jobFile = strFidName.ToCharArray();
-            var sourceFidFile = sourcefile.ToCharArray();
+            var jobFile = (strFidName + "\0").ToCharArray();
+            var sourceFidFile = (sourcefile + "\0").ToCharArray();
             var templateList = new List<RegistratoinTemplateRecord>();
             this.AngleOfRotation = 0;
             UCPCom.GetTickCount();
@@ -1193,12 +1212,12 @@ namespace CameraRegistrationGui
 
                 if (File.Exists(regfile))
                 {
-                    jobFile = regfile.ToCharArray();
-                    FastMatch(jobFile, sourceFidFile, FidParams);
+                    jobFile = (regfile + "\0").ToCharArray();
+                    bool bMatched = FastMatch(jobFile, sourceFidFile, FidParams);
                   
-                    // Matches offset by 20 pixels or more on either axis are rejected as false
-                    // hits.
-                    if ((Math.Abs(FidParams[0])<20 )&& (Math.Abs(FidParams[1]) < 20 ))
+                    // Failed matches, and matches offset by 20 pixels or more on either axis, are
+                    // rejected as false hits.
+                    if (bMatched && (Math.Abs(FidParams[0])<20 )&& (Math.Abs(FidParams[1]) < 20 ))
                     {
                         templateList.Add(new RegistratoinTemplateRecord { Count = count, Result = FidParams[2], Angle = angle, Offset = new[] { FidParams[0], FidParams[1] } });
                     }
@@ -1210,6 +1229,7 @@ namespace CameraRegistrationGui
                 }
             }
 
+            nFidCaptureState = (int)CaptureState.NOT_FOUND;
             // OrderBy puts the lowest (best) score first, and only that first record is used.
             var sortedList = templateList.Cast<RegistratoinTemplateRecord>().OrderBy(record => record.Result);
             foreach (var item in sortedList)
@@ -1226,8 +1246,7 @@ namespace CameraRegistrationGui
                 break;
             }
 
-            // If nothing was kept, the offset, angle of zero and capture state from before the
-            // loop are sent unchanged.
+            // If nothing was kept, the last offset is sent with an angle of zero as NOT_FOUND.
             SendFiducialOffset(FidParams, nFidCaptureState, AngleOfRotation);
         }
 
@@ -1373,9 +1392,8 @@ namespace CameraRegistrationGui
             this.m_FidDimension.X = this.FidDimXY[0];
             this.m_FidDimension.Y = this.FidDimXY[1];
 
-            // The result of GetRegInfo is dropped; the caller sees only whether the machine info
-            // request worked.
-            return this.RequestMachineInfo();
+            // The machine info is requested either way; both requests must work.
+            return this.RequestMachineInfo() && bRet;
         }
 
         /// <summary>
@@ -1463,6 +1481,10 @@ namespace CameraRegistrationGui
             else if (nMachineState == (int)State.UNKNOWN)
             {
                 buffer = State.UNKNOWN.ToString();
+            }
+            else if (nMachineState == (int)State.ABORT || nMachineState == (int)State.JOBCOMPLETE || nMachineState == (int)State.AUTOFOCUS)
+            {
+                buffer = ((State)nMachineState).ToString();
             }
 
             return buffer;
@@ -1554,9 +1576,8 @@ namespace CameraRegistrationGui
                             (Event == RemoteEvents.JobComplete && this.EngraverState == (int)State.ABORT)
                                 ? (int)State.ABORT
                                 : this.EngraverState;
-            // JobComplete gives JOBCOMPLETE unless the machine was paused, and this runs after the
-            // abort step, so a JobComplete that came during ABORT still ends as JOBCOMPLETE.
-            EngraverState = Event == RemoteEvents.JobComplete && !isJobCompletePaused
+            // JobComplete gives JOBCOMPLETE unless the machine was paused or is in ABORT.
+            EngraverState = Event == RemoteEvents.JobComplete && !isJobCompletePaused && EngraverState != (int)State.ABORT
                                 ? (int)State.JOBCOMPLETE
                                 : EngraverState;
             // Busy and ready are only raised here; the next status poll sets them from the machine

@@ -36,6 +36,8 @@ namespace CameraRegistrationGui
         private delegate void SetTextCallback();
         private CallbackRemoteDelegate delRemote;
         private static System.Timers.Timer aTimer;
+        // Held while a timer tick runs.
+        private static readonly object tickLock = new object();
 
         [DllImport("CameraRemoteCtrl.dll")]
         public static extern bool ShowUCP();
@@ -467,38 +469,49 @@ namespace CameraRegistrationGui
 
         private void OnRetreiveStatus(Object source, ElapsedEventArgs e)
         {
-            if (!m_bPipeConnected)
+            // A tick that comes while the last one still runs (a grab and match can take longer
+            // than the interval) is skipped, so ticks never run side by side.
+            if (!Monitor.TryEnter(tickLock))
+                return;
+            try
             {
-                // Until the pipe is connected, the timer only waits. Once a CONNECTED event has
-                // been seen, or after more than 20 ticks (about 2 seconds at 100 ms), the pipe is
-                // treated as connected even if no event arrived.
-                m_bPipeConnected = nEvent == (int)State.CONNECTED || nPrevEvent == (int)State.CONNECTED || nTimer > 20 ? true : false;
-            }
-            else
-            {
-                // Order matters: status is read first, then the pending event, so EventListener
-                // sees the fresh state and the event together.
-                RetrievePeriodicStatus();
-                RetrievePeriodicRequests();
-                EventListener();
-                // Device info and carriage position are refreshed only every 10th tick, roughly
-                // once a second, to keep traffic on the pipe low.
-                if (nTimer % 10 == 0)
+                if (!m_bPipeConnected)
                 {
-                    // A failed device update is taken as a lost pipe and triggers a reconnect,
-                    // which resets the tick counter and the connected flag.
-                    if (!UpdateDeviceInfo())
+                    // Until the pipe is connected, the timer only waits. Once a CONNECTED event has
+                    // been seen, or after more than 20 ticks (about 2 seconds at 100 ms), the pipe is
+                    // treated as connected even if no event arrived.
+                    m_bPipeConnected = nEvent == (int)State.CONNECTED || nPrevEvent == (int)State.CONNECTED || nTimer > 20 ? true : false;
+                }
+                else
+                {
+                    // Order matters: status is read first, then the pending event, so EventListener
+                    // sees the fresh state and the event together.
+                    RetrievePeriodicStatus();
+                    RetrievePeriodicRequests();
+                    EventListener();
+                    // Device info and carriage position are refreshed only every 10th tick, roughly
+                    // once a second, to keep traffic on the pipe low.
+                    if (nTimer % 10 == 0)
                     {
-                        ReconnectUcpPipe();
-                    }
-                    else
-                    {
-                        GetCarriageLocation(CarriageXY);
+                        // A failed device update is taken as a lost pipe and triggers a reconnect,
+                        // which resets the tick counter and the connected flag.
+                        if (!UpdateDeviceInfo())
+                        {
+                            ReconnectUcpPipe();
+                        }
+                        else
+                        {
+                            GetCarriageLocation(CarriageXY);
+                        }
                     }
                 }
+                // The counter keeps growing while connected; it only returns to 0 on reconnect.
+                ++nTimer;
             }
-            // The counter keeps growing while connected; it only returns to 0 on reconnect.
-            ++nTimer;
+            finally
+            {
+                Monitor.Exit(tickLock);
+            }
         }
         private void RetrievePeriodicStatus()
         {
@@ -983,8 +996,8 @@ namespace CameraRegistrationGui
                             || EngraverState == (int)State.ENTERX ? true : false;
             // A remote stop, or a pause that arrives while aborted, keeps the state at ABORT.
             EngraverState = nEvent == (int)State.REMOTESTOP || (nEvent == (int)State.PAUSED &&  EngraverState == (int)State.ABORT) ? (int)State.ABORT : EngraverState;
-            // A pause event while not already paused marks the state LOADED.
-            EngraverState = nEvent == (int)State.PAUSED && !bPaused ? (int)State.LOADED : EngraverState;
+            // A pause event while not already paused, nor aborted, marks the state LOADED.
+            EngraverState = nEvent == (int)State.PAUSED && !bPaused && EngraverState != (int)State.ABORT ? (int)State.LOADED : EngraverState;
             nMachineBusy = bBusy ?  1 : nMachineBusy;
             nMachineReady = bReady || bPaused ? 1 : nMachineReady;
             if (imaging != null)

@@ -197,7 +197,7 @@ namespace CameraRegistrationGui.TransText
             int nLen = GetSystemString(m_nConnID, nLang, nID, ipSys, MAX_NAME_LEN);
             if (nLen > 0)
             {
-                char[] szSys = new char[nLen + 1];
+                char[] szSys = new char[nLen];
                 Marshal.Copy(ipSys, szSys, 0, nLen);
                 strSys = new String(szSys);
             }
@@ -323,7 +323,7 @@ namespace CameraRegistrationGui.TransText
             {
                 // try local resource and report to developer
                 int nStr = nTextID & 0x0FFFF;
-                if (nStr >= 60001 && nStr < 69999)
+                if (nStr >= 60001 && nStr < 60001 + strResource.Length)
                 {
 
                     strText = strResource[nStr - 60001];
@@ -393,7 +393,7 @@ namespace CameraRegistrationGui.TransText
                     if (chText[i] == '%' && i + 1 < nLen && chText[i + 1] == 's')
                     {
                         i++;
-                        strBld.AppendFormat(strArg);
+                        strBld.Append(strArg);
                     }
                     else
                     {
@@ -621,6 +621,8 @@ namespace CameraRegistrationGui.TransText
                     dlgError.MessageBoxError("ERROR", strError, 0);
                     dlgError.ShowDialog();
                     dlgError.Dispose();
+                    Marshal.FreeHGlobal(ipParams);
+                    Marshal.FreeHGlobal(ipOds);
                     return;
                 }
                 // initialize the offsets to zero

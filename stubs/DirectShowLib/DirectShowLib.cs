@@ -152,7 +152,7 @@ namespace DirectShowLib
     {
         public static readonly Guid Capture = new Guid("6d5f0034-2f1c-4b7e-9a3d-510c8e4726b1");
         public static readonly Guid Preview = new Guid("6d5f0035-2f1c-4b7e-9a3d-510c8e4726b1");
-        public static readonly Guid VideoPort = new Guid("6d5f0036-2f1c-4b7e-9a3d-510c8e4726b1");
+        public static readonly Guid Still = new Guid("6d5f0036-2f1c-4b7e-9a3d-510c8e4726b1");
     }
 
     public class DsDevice

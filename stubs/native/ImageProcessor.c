@@ -1,7 +1,7 @@
 /* Small working replacement for ImageProcessor.dll: finds a template image in a snapshot image
    (the least mean absolute grey difference over every placement) and draws registration-mark
-   templates. Debian's stb library reads and writes the image files. The paths arrive as UTF-16
-   arrays with no closing NUL, so they are read up to their ".bmp" end. */
+   templates. Debian's stb library reads and writes the image files. The paths arrive as
+   NUL-terminated UTF-16 arrays. */
 #include <limits.h>
 #include <math.h>
 #include <stdlib.h>
@@ -15,8 +15,8 @@ static int match_template(const uint16_t *template_file, const uint16_t *source_
 {
     char template_path[4096], source_path[4096];
     int tw, th, sw, sh, channels;
-    wide_path(template_path, sizeof template_path, template_file, 1);
-    wide_path(source_path, sizeof source_path, source_file, 1);
+    wide_path(template_path, sizeof template_path, template_file);
+    wide_path(source_path, sizeof source_path, source_file);
     unsigned char *t = stbi_load(template_path, &tw, &th, &channels, 1);
     unsigned char *s = stbi_load(source_path, &sw, &sh, &channels, 1);
     int ok = t && s && tw <= sw && th <= sh;
@@ -68,7 +68,7 @@ int FastMatch(const uint16_t *template_file, const uint16_t *source_file, int *o
 int GenerateFidTemplate(const uint16_t *template_file, const uint16_t *source_file, const int *fid_dimension, const int *pix_dimension, int fid_type)
 {
     char path[4096];
-    wide_path(path, sizeof path, template_file, 1);
+    wide_path(path, sizeof path, template_file);
     if (fid_type < 0 || fid_type > 7 || pix_dimension[0] <= 0 || pix_dimension[1] <= 0)
         return 0;
     int w = fid_dimension[0] * 1000 / pix_dimension[0], h = fid_dimension[1] * 1000 / pix_dimension[1];

@@ -14,7 +14,7 @@ static int language;
 unsigned int TextInit(const uint16_t *ods_path)
 {
     char path[4096];
-    wide_path(path, sizeof path, ods_path, 0);
+    wide_path(path, sizeof path, ods_path);
     return access(path, R_OK) == 0 ? 1 : 0;
 }
 

@@ -8,6 +8,7 @@
 #define _GNU_SOURCE
 #include <ctype.h>
 #include <dlfcn.h>
+#include <errno.h>
 #include <fcntl.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -158,6 +159,7 @@ void *CreateMutex(void *attributes, int initial_owner, const char *name)
     if (fd < 0)
         return NULL;
     last_error = flock(fd, LOCK_EX | LOCK_NB) == 0 ? 0 : 183; /* ERROR_ALREADY_EXISTS */
+    errno = last_error; /* what Mono keeps as the last error of a SetLastError call */
     return (void *)(intptr_t)(fd + 1);
 }
 

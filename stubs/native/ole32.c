@@ -34,7 +34,7 @@ enum {
     IID_IAMVideoControl, IID_IAMStreamConfig, IID_ISampleGrabber, IID_ISampleGrabberCB, IID_IMediaSample, IID_IKsPropertySet,
     CLSID_FilterGraph = 0x20, CLSID_SampleGrabber, CLSID_SmartTee, CLSID_VideoRendererDefault,
     MEDIATYPE_Video = 0x30, MEDIASUBTYPE_RGB24, FORMAT_VideoInfo, CATEGORY_VideoInputDevice,
-    PIN_CATEGORY_Capture, PIN_CATEGORY_Preview, PIN_CATEGORY_VideoPort, PROPSETID_Pin
+    PIN_CATEGORY_Capture, PIN_CATEGORY_Preview, PIN_CATEGORY_Still, PROPSETID_Pin
 };
 static const GUID standin = { 0x6d5f0000, 0x2f1c, 0x4b7e, { 0x9a, 0x3d, 0x51, 0x0c, 0x8e, 0x47, 0x26, 0xb1 } };
 static const GUID IID_IUnknown = { 0, 0, 0, { 0xc0, 0, 0, 0, 0, 0, 0, 0x46 } };
@@ -202,7 +202,7 @@ static int FindPin(Face *self, const uint16_t *id, Face **out)
 {
     Filter *filter = self->owner;
     char name[256];
-    wide_path(name, sizeof name, id, 0);
+    wide_path(name, sizeof name, id);
     for (int i = 0; i < filter->npins; i++)
         if (strcmp(filter->pins[i]->name, name) == 0) {
             *out = give(&filter->pins[i]->h.face[0]);
@@ -223,7 +223,7 @@ static void *take_frame(void *arg)
     Pin *pin = arg;
     Filter *camera = pin->filter, *grabber = pin->peer->filter;
     int width = pin->format.width, height = abs(pin->format.height), pw, ph, channels;
-    size_t stride = (size_t)width * 3, length = stride * height;
+    size_t stride = ((size_t)width * 3 + 3) & ~(size_t)3, length = stride * height; /* rows padded to 4 bytes */
     unsigned char *frame = calloc(length, 1); /* black where the picture does not reach */
     unsigned char *picture = stbi_load(camera->picture, &pw, &ph, &channels, 3);
     if (!picture)
@@ -346,7 +346,7 @@ static int AddSourceFilterForMoniker(Face *self, const uint16_t *moniker, void *
     if (!moniker || !out)
         return E_POINTER;
     Filter *camera = new_filter(CAMERA);
-    wide_path(camera->picture, sizeof camera->picture, moniker, 0);
+    wide_path(camera->picture, sizeof camera->picture, moniker);
     camera->graph = self->owner;
     *out = &camera->h.face[0];
     return S_OK;

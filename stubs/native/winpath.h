@@ -11,9 +11,8 @@ static inline void win_path(char *out, size_t size, const char *in)
     out[n] = 0;
 }
 
-/* Copies a UTF-16 path as UTF-8, mapping '\' to '/'. It stops at a NUL, or after a ".bmp" end
-   when the caller passed an array with no NUL (stop_at_bmp). */
-static inline void wide_path(char *out, size_t size, const uint16_t *in, int stop_at_bmp)
+/* Copies a NUL-terminated UTF-16 path as UTF-8, mapping '\' to '/'. */
+static inline void wide_path(char *out, size_t size, const uint16_t *in)
 {
     size_t n = 0;
     for (; in && *in && n + 4 < size; in++) {
@@ -21,8 +20,6 @@ static inline void wide_path(char *out, size_t size, const uint16_t *in, int sto
         if (c < 0x80) out[n++] = (char)c;
         else if (c < 0x800) { out[n++] = (char)(0xC0 | c >> 6); out[n++] = (char)(0x80 | (c & 0x3F)); }
         else { out[n++] = (char)(0xE0 | c >> 12); out[n++] = (char)(0x80 | ((c >> 6) & 0x3F)); out[n++] = (char)(0x80 | (c & 0x3F)); }
-        if (stop_at_bmp && n >= 4 && (out[n - 4] == '.') && (out[n - 3] | 32) == 'b' && (out[n - 2] | 32) == 'm' && (out[n - 1] | 32) == 'p')
-            break;
     }
     out[n] = 0;
 }

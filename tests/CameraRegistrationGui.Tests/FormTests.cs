@@ -85,7 +85,7 @@ namespace CameraRegistrationGui.Tests
         {
             using (var machine = new Machine())
             {
-                var form = Open(machine);
+                var form = OpenWithCamera(machine);
                 var expected = new[] { new Point(3640, 4050), new Point(13640, 4050), new Point(13640, 12050) };
                 for (int n = 0; n < 3; n++)
                 {
@@ -117,6 +117,8 @@ namespace CameraRegistrationGui.Tests
         {
             using (var machine = new Machine())
             {
+                // A mark order left over from an earlier job run does not size the window's marks.
+                machine.Ucp.FidOrder = 2;
                 var form = OpenWithCamera(machine);
                 // The first mark's shift of (38, -33) carries on to the later marks.
                 foreach (var carriage in new[] { new Point(3640, 4050), new Point(13678, 4017), new Point(13678, 12017) })

@@ -1,4 +1,7 @@
+using System;
 using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace CameraRegistrationGui.Tests
@@ -6,6 +9,30 @@ namespace CameraRegistrationGui.Tests
     /// <summary>The Imaging helpers the window uses to show a snapshot.</summary>
     public class ImagingTests
     {
+        [Fact]
+        public void GrabTakesAStillOnlyFromAnAttachedCameraAndSavesIt()
+        {
+            using (var machine = new Machine(connect: false))
+            using (var view = new PictureBox())
+            {
+                var camera = new CameraDevice { VideoWidth = 701, VideoHeight = 480, VideoBitsPerPixel = 8,
+                    VideoDeviceName = "Videology USB-C Camera", IniPath = Path.Combine(machine.Data, "ULSILS") + "/" };
+                Assert.False(new Imaging(camera, view).Grab(true));
+
+                // 701 pixels of 3 bytes: the camera pads each row by a byte.
+                Machine.SaveImage(Path.Combine(machine.Data, "camera.bmp"), 701, 480, (x, y) => x == 600 ? 0 : 255);
+                Environment.SetEnvironmentVariable("CRG_CAMERA_IMAGE", Path.Combine(machine.Data, "camera.bmp"));
+                var imaging = new Imaging(camera, view);
+                Assert.True(imaging.Grab(true));
+                Assert.Equal(Color.Black.ToArgb(), ((Bitmap)imaging.CapturedImage).GetPixel(600, 0).ToArgb());
+
+                Image still = null;
+                Assert.True(imaging.DrawStillImage(ref still));
+                Assert.Equal(new Size(701, 480), still.Size);
+                Assert.Equal(Color.Black.ToArgb(), ((Bitmap)still).GetPixel(600, 0).ToArgb());
+            }
+        }
+
         [Fact]
         public void ResizeAndBlendDrawIntoTheGivenBitmaps()
         {

@@ -43,6 +43,15 @@ namespace CameraRegistrationGui.Tests
                 Assert.Equal(new Point(40, 30), ucp.FidOffset);
                 Assert.Equal((int)CaptureState.HIGH_FOUND, ucp.FidCaptureState);
 
+                // Without a snapshot nothing is found, whatever the last request left.
+                File.Delete(machine.Ils("snapshot.bmp"));
+                ucp.FastMatchFiducialOffsetRequest(ucp.FidType);
+                Assert.Equal((int)CaptureState.NOT_FOUND, ucp.FidCaptureState);
+                ucp.MatchFiducialOffsetRequest(ucp.FidType);
+                Assert.Equal((int)CaptureState.NOT_FOUND, ucp.FidCaptureState);
+                Assert.False(ucp.FindFiducialOffsetRequest());
+                Assert.Equal((int)CaptureState.NOT_FOUND, ucp.FidCaptureState);
+
                 Machine.SaveImage(machine.Ils("snapshot.bmp"), 200, 160, (x, y) => 255);
                 ucp.FastMatchFiducialOffsetRequest(ucp.FidType);
                 Assert.Equal((int)CaptureState.NOT_FOUND, ucp.FidCaptureState);
@@ -86,6 +95,13 @@ namespace CameraRegistrationGui.Tests
                 Assert.False(File.Exists(machine.Ils("fiducial3-1.bmp")));
                 Assert.Equal((int)CaptureState.HIGH_FOUND, ucp.FidCaptureState);
                 Assert.Equal(0.25, Machine.Field<double>(ucp, "AngleOfRotation"));
+
+                // A mark 25 pixels off the centre is rejected by every rotated template.
+                Machine.SaveImage(machine.Ils("snapshot.bmp"), 120, 100, MarkAt(35, 45, 0));
+                Machine.SaveImage(machine.Ils("fiducial3-0.bmp"), 30, 30, MarkAt(15, 15, 0));
+                RegistrationTemplateDefs.MultipleRotTemplates = true;
+                ucp.FindFiducialOffsetRequest();
+                Assert.Equal((int)CaptureState.NOT_FOUND, ucp.FidCaptureState);
             }
         }
 

@@ -37,6 +37,7 @@ namespace CameraRegistrationGui.Tests
             Assert.Equal("Capture Location:", text.Get((int)(TransText.FMT.SFX_COLON | 60017)));
             Assert.Equal("&CLOSE...", text.Get((int)(TransText.FMT.CAP_ALL | TransText.FMT.SFX_ELLIPSIS | TransText.FMT.PFX_AMPERSAND | 60013)));
             Assert.Equal("????", text.Get(12000));
+            Assert.Equal("????", text.Get(60030));
         }
 
         [Fact]

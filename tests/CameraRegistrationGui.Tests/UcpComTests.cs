@@ -88,6 +88,10 @@ namespace CameraRegistrationGui.Tests
                 Assert.Equal((int)State.ABORT, ucp.EngraverState);
                 Assert.Equal(RemoteEvents.NoEvent, ucp.Event);
 
+                ucp.Event = RemoteEvents.JobComplete;
+                ucp.EventListener();
+                Assert.Equal((int)State.ABORT, ucp.EngraverState);
+
                 ucp.EngraverState = (int)State.PAUSED;
                 ucp.Event = RemoteEvents.JobComplete;
                 ucp.EventListener();
