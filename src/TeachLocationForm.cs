@@ -167,12 +167,12 @@ namespace CameraRegistrationGui
         {
             try
             {
-                strHeader = TText.Get(60004);
-                nextButton.Text = TText.Get(60016);
-                captureButton.Text = TText.Get(60017);
-                saveButton.Text = TText.Get(60018);
-                BtnClose.Text = TText.Get(60013);
-                BtnUndo.Text = TText.Get(60019);
+                strHeader = TText.Get((int)TransText.ID.TT_TEACHLOCATIONHDR);
+                nextButton.Text = TText.Get((int)TransText.ID.TT_GOTOREG);
+                captureButton.Text = TText.Get((int)TransText.ID.TT_CAPTURELOC);
+                saveButton.Text = TText.Get((int)TransText.ID.TT_SAVELOC);
+                BtnClose.Text = TText.Get((int)TransText.ID.TT_CLOSE);
+                BtnUndo.Text = TText.Get((int)TransText.ID.TT_UNDO);
             }
             catch (Exception ex)
             {

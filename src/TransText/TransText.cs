@@ -142,7 +142,7 @@ namespace CameraRegistrationGui.TransText
         public void SetLangLocale()
         {
             IntPtr ipName = Marshal.AllocHGlobal(102);
-            int nLen = GetSystemString(m_nConnID, m_nLang, 10011, ipName, MAX_NAME_LEN);
+            int nLen = GetSystemString(m_nConnID, m_nLang, SYSTEXT.LOCID, ipName, MAX_NAME_LEN);
             if (nLen > 0)
             {
                 char[] szName = new char[nLen+1];
@@ -262,7 +262,7 @@ namespace CameraRegistrationGui.TransText
                     {
                         for (int i = 0; i < nLang; i++)
                         {
-                            m_strLangName[i] = GetSysString(10002, i);
+                            m_strLangName[i] = GetSysString(SYSTEXT.LANGNAME, i);
                         }
                     }
                     else
@@ -322,11 +322,11 @@ namespace CameraRegistrationGui.TransText
             if (nLen == 0)
             {
                 // try local resource and report to developer
-                int nStr = nTextID & 0x0FFFF;
-                if (nStr >= 60001 && nStr < 60001 + strResource.Length)
+                int nStr = nTextID & (int)MASK.TEXT_ID;
+                if (nStr >= (int)ID.TT_CAMERAHEADER && nStr < (int)ID.TT_CAMERAHEADER + strResource.Length)
                 {
 
-                    strText = strResource[nStr - 60001];
+                    strText = strResource[nStr - (int)ID.TT_CAMERAHEADER];
                     nLen = strText.Length;
 
                     // report English default to developer
