@@ -25,7 +25,7 @@ namespace CameraRegistrationGui
 		private int m_videoWidth = 0;
         private int m_videoHeight = 0;
         private int m_stride = 0;
-        private int nGraphState = 0;
+        private int nGraphState = (int)GraphFilterState.Default;
         #endregion
 
         #region API
@@ -95,13 +95,13 @@ namespace CameraRegistrationGui
                 m_PictureReady.Close();
             }
 
-            if (nGraphState == 3)
+            if (nGraphState == (int)GraphFilterState.Stop)
             {
-                nGraphState = 4;
+                nGraphState = (int)GraphFilterState.Closed;
             }
             else
             {
-                nGraphState = 0;
+                nGraphState = (int)GraphFilterState.Default;
             }
         }
    
@@ -320,12 +320,12 @@ namespace CameraRegistrationGui
                 // perhaps another process has control of the camera, grab() only gives a black screen
                 if(hr < 0)
                 {
-                    nGraphState = 3;
+                    nGraphState = (int)GraphFilterState.Stop;
                 }
                 else
                 {
                     DsError.ThrowExceptionForHR(hr);
-                    nGraphState = 1;
+                    nGraphState = (int)GraphFilterState.Run;
                 }
 
             }
@@ -491,7 +491,7 @@ namespace CameraRegistrationGui
                     mediaCtrl.GetState(100, out state);
                 }
 
-                nGraphState = (state == FilterState.Running) ? 1 : (state == FilterState.Paused ? 2 : 3);
+                nGraphState = (state == FilterState.Running) ? (int)GraphFilterState.Run : (state == FilterState.Paused ? (int)GraphFilterState.Pause : (int)GraphFilterState.Stop);
             }
         }
 
@@ -510,7 +510,7 @@ namespace CameraRegistrationGui
                     mediaCtrl.GetState(100, out state);
                 }
 
-                nGraphState = (state == FilterState.Running) ? 1 : (state == FilterState.Paused ? 2 : 3);
+                nGraphState = (state == FilterState.Running) ? (int)GraphFilterState.Run : (state == FilterState.Paused ? (int)GraphFilterState.Pause : (int)GraphFilterState.Stop);
             }
         }
 
@@ -529,7 +529,7 @@ namespace CameraRegistrationGui
                     mediaCtrl.GetState(100, out state);
                 }
 
-                nGraphState = (state == FilterState.Running) ? 1 : (state == FilterState.Paused ? 2 : 3);
+                nGraphState = (state == FilterState.Running) ? (int)GraphFilterState.Run : (state == FilterState.Paused ? (int)GraphFilterState.Pause : (int)GraphFilterState.Stop);
             }
         }
 
@@ -554,7 +554,7 @@ namespace CameraRegistrationGui
                         }
                         if (state == FilterState.Stopped)
                         {
-                            nGraphState = 3;
+                            nGraphState = (int)GraphFilterState.Stop;
                         }
                     }
                     catch (Exception)

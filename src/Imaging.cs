@@ -27,7 +27,7 @@ namespace CameraRegistrationGui
             set { nCaptureState = value;   }
         }
     
-         private int nCaptureState = 5;
+         private int nCaptureState = (int)CameraDevice.capState.normal;
          
  
         #region Methods
@@ -40,13 +40,13 @@ namespace CameraRegistrationGui
             if (VideoDevice != camera.VideoDeviceName)
             {
                 // no video device found on system
-                nCaptureState = 5;
+                nCaptureState = (int)CameraDevice.capState.normal;
                 Dispose();
                 return;
             }
 
             //state the initialized capture object 
-            nCaptureState = 6;
+            nCaptureState = (int)CameraDevice.capState.live;
             
         }
         #endregion
@@ -74,7 +74,7 @@ namespace CameraRegistrationGui
         #region Public functions
         public bool Grab(bool bStillView)
         {
-            if (nCaptureState == 5)
+            if (nCaptureState == (int)CameraDevice.capState.normal)
                 return false;
             Cursor.Current = Cursors.WaitCursor;
             if( CaptureSnapShot(ref CapturedBitmap, bStillView))
@@ -84,7 +84,7 @@ namespace CameraRegistrationGui
                 {
                     // Device is in stop state, free the allocated bitmap   
                     imgCapturedImage = (Image)CapturedBitmap.Clone();
-                    nCaptureState = 5;
+                    nCaptureState = (int)CameraDevice.capState.normal;
                     CapturedBitmap.Dispose();    
                     Dispose();
                 }
