@@ -141,7 +141,7 @@ namespace CameraRegistrationGui
         /// <summary>
         /// The n prev state.
         /// </summary>
-        private int nPrevState = 2;
+        private int nPrevState = (int)State.INITIAL;
 
         /// <summary>
         /// The m_ n fid order.
@@ -473,7 +473,7 @@ namespace CameraRegistrationGui
             nMachineState = MachineState();
             // State 14 from the machine is replaced with the last state that was kept, so it never
             // reaches the rest of the class.
-            nMachineState = nMachineState == 14 ? nPrevState : nMachineState;
+            nMachineState = nMachineState == (int)State.UNKNOWN ? nPrevState : nMachineState;
             nPrevState = nMachineState;
             nInterlockStatus = UCPCom.InterlockStatus();
             nMachineBusy = MachineBusy();
@@ -1123,13 +1123,13 @@ namespace CameraRegistrationGui
             // FidParams[2] is a match score where lower is better, for example 10 gives
             // HIGH_FOUND, 15 gives FOUND, 25 or 35 give LOW_FOUND and 40 or more gives NOT_FOUND.
             // A failed match gives NOT_FOUND.
-            this.nFidCaptureState = !bMatched ? (int)CaptureState.NOT_FOUND : this.FidParams[2] <= 12
+            this.nFidCaptureState = !bMatched ? (int)CaptureState.NOT_FOUND : this.FidParams[2] <= (int)CaptureThreshold.FAILED
                                         ? (int)CaptureState.HIGH_FOUND
-                                        : this.FidParams[2] <= 18
+                                        : this.FidParams[2] <= (int)CaptureThreshold.MARGINAL
                                               ? (int)CaptureState.FOUND
-                                              : this.FidParams[2] < 30
+                                              : this.FidParams[2] < (int)CaptureThreshold.ACCEPTABLE
                                                     ? (int)CaptureState.LOW_FOUND
-                                                    : this.FidParams[2] < 40
+                                                    : this.FidParams[2] < (int)CaptureThreshold.QUALITY
                                                           ? (int)CaptureState.LOW_FOUND
                                                           : (int)
                                                             CaptureState.NOT_FOUND;
@@ -1204,7 +1204,7 @@ namespace CameraRegistrationGui
             this.AngleOfRotation = 0;
             UCPCom.GetTickCount();
 
-           for (uint count = 0; count < 10; count++)
+           for (uint count = 0; count < RegistrationTemplateDefs.Interations; count++)
             {
                 var angle = RegistratoinTemplateRecord.RotationAngle(count);
                 var regfile = exedir + "fiducial" + m_JobIndex + "-"+ count+".bmp";
@@ -1241,8 +1241,8 @@ namespace CameraRegistrationGui
                 FidParams[1] = item.Offset[1];
                 // Scores under 12 give HIGH_FOUND, 12 up to 18 give FOUND, anything higher gives
                 // NOT_FOUND.
-                nFidCaptureState = item.Result < 12.0 ? (int)CaptureState.HIGH_FOUND
-                                        : item.Result >= 12 && item.Result < 18 ? (int)CaptureState.FOUND : (int)CaptureState.NOT_FOUND;       
+                nFidCaptureState = item.Result < (int)CaptureThreshold.FAILED ? (int)CaptureState.HIGH_FOUND
+                                        : item.Result >= (int)CaptureThreshold.FAILED && item.Result < (int)CaptureThreshold.MARGINAL ? (int)CaptureState.FOUND : (int)CaptureState.NOT_FOUND;       
                 break;
             }
 
