@@ -276,11 +276,7 @@ namespace CameraRegistrationGui
             Graphics g = pevent.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
 
-            // The rectangle and brush1 are created but not used for drawing here.
-            Rectangle outerRect = new Rectangle(-1, -1, Width + 2, Height + 2);
-            Brush brush1 = new SolidBrush(BackColor);
-            Brush brush2 = new SolidBrush(Color.White);
-            Point offset = new Point(0, 0);
+            Brush textBrush = new SolidBrush(Color.White);
                       
 
             #region Draw Button Image
@@ -356,7 +352,7 @@ namespace CameraRegistrationGui
                 format.LineAlignment = StringAlignment.Center;
                 // Centred on the middle point of the control, using both horizontal and vertical
                 // centre alignment.
-                g.DrawString(Text, Font, brush2, Width / 2, Height / 2, format);                              
+                g.DrawString(Text, Font, textBrush, Width / 2, Height / 2, format);                              
                 format.Dispose();
             }
 
@@ -393,8 +389,7 @@ namespace CameraRegistrationGui
 
             #endregion
 
-            brush1.Dispose();
-            brush2.Dispose();
+            textBrush.Dispose();
 
             WasFocused = Focused;
 

@@ -99,7 +99,7 @@ namespace CameraRegistrationGui
             strCameraIni = DirectoryPath + "camera.ini";
                    
 
-            if (strDevice == (string)Camera.VideoDeviceName)
+            if (strDevice == Camera.VideoDeviceName)
             {
                 strKey_Value = "1";
 
@@ -108,7 +108,7 @@ namespace CameraRegistrationGui
                 strKey_Name = "CameraName";
                 strKey_Value = strDevice;
                 FileUtilities.WritePrivateProfileString(strSection, strKey_Name, strKey_Value, strCameraIni);
-                strKey_Value = CameraRegistrationGui.Properties.Settings.Default.Version.ToString();
+                strKey_Value = CameraRegistrationGui.Properties.Settings.Default.Version;
                 strKey_Name = "Version";
                 FileUtilities.WritePrivateProfileString(strSection, strKey_Name, strKey_Value, strCameraIni);
             }
@@ -246,7 +246,7 @@ namespace CameraRegistrationGui
 
         public void CloseTheHandle()
         {
-            if ((IntPtr)hAppMutex != IntPtr.Zero)
+            if (hAppMutex != IntPtr.Zero)
             {
                 CloseHandle(hAppMutex);
                 hAppMutex = IntPtr.Zero;

@@ -155,7 +155,7 @@ namespace CameraRegistrationGui
             string strFileName = Camera.IniPath + "snapshot.bmp";
             if (System.IO.File.Exists(strFileName))
             {
-                int offset = (int)0;
+                int offset = 0;
                 int count = (int)new FileInfo(strFileName).Length;
 
                 FileStream fstream = new FileStream(strFileName,FileMode.Open, FileAccess.Read);

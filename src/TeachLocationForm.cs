@@ -45,7 +45,7 @@ namespace CameraRegistrationGui
         private string strCarriageText = "";
         private string strLocationText = "";
         private string strNewLocationText = "";
-        private string strHeader = CameraRegistrationGui.Properties.Settings.Default.TeachLocHeader.ToString();
+        private string strHeader = CameraRegistrationGui.Properties.Settings.Default.TeachLocHeader;
         private string strRegistrationMarkStatus = "Carriage Location";
         private string strInstruction = "Relocate registration marks \n1. Move registration mark to the center of the view. \n2. Press Capture Location to find center.\n3. Save the new locations when all marks are captured.";
         private System.Drawing.Point MainLocation = new System.Drawing.Point(0, 0);
@@ -179,7 +179,7 @@ namespace CameraRegistrationGui
                 string errmsg = "Error loading language strings: ";
                 errmsg = errmsg + ex.Message + "\n";
                 CameraMessageBox msgBox = new CameraMessageBox();
-                int result = msgBox.MessageBoxError("Error", errmsg, 0);
+                msgBox.MessageBoxError("Error", errmsg, 0);
             }
 
         }
@@ -414,7 +414,7 @@ namespace CameraRegistrationGui
             else
             {
                 CameraMessageBox msgBox = new CameraMessageBox();
-                int result = msgBox.MessageBoxError("Error", "Could not locate registration mark,\nexit and follow registration mark setup\n", 0);
+                msgBox.MessageBoxError("Error", "Could not locate registration mark,\nexit and follow registration mark setup\n", 0);
                 return false;
             }
         }
@@ -555,7 +555,7 @@ namespace CameraRegistrationGui
                "  Y: " + ucpCom.ReferenceFidLocationY;
                 ucpCom.GotoXY(FidLoc);
  
-                saveButton.Enabled = (nFidOrder == ucpCom.FidCount) ? true : false;
+                saveButton.Enabled = nFidOrder == ucpCom.FidCount;
 
                 // Advances FidOrder to the one-based number of the mark just moved to. Going past
                 // FidCount wraps to 0.

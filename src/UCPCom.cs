@@ -429,7 +429,7 @@ namespace CameraRegistrationGui
                     // While disconnected the tick counter still runs, so after more than pipetimeout
                     // ticks (40 ticks of 100 ms, about 4 seconds) the pipe is treated as connected
                     // even without a PipeConnected event.
-                    m_bPipeConnected = (Event == RemoteEvents.PipeConnected || nPrevEvent == RemoteEvents.PipeConnected || nTimer > pipetimeout) ? true : false;
+                    m_bPipeConnected = Event == RemoteEvents.PipeConnected || nPrevEvent == RemoteEvents.PipeConnected || nTimer > pipetimeout;
                 }
                 else
                 {
@@ -1018,8 +1018,7 @@ namespace CameraRegistrationGui
         /// </returns>
         public int GetJobIndex()
         {
-            int jobindex = RequestJobIndex();
-            return jobindex;
+            return RequestJobIndex();
         }
 
         /// <summary>
@@ -1043,7 +1042,6 @@ namespace CameraRegistrationGui
                 var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
                 strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
                 var jobFile = (strFidName + "\0").ToCharArray();
-                strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
                 var sourcefile = exedir + "snapshot.bmp";
                 var sourceFidFile = (sourcefile + "\0").ToCharArray();
                 this.AngleOfRotation = 0;
@@ -1056,13 +1054,12 @@ namespace CameraRegistrationGui
 
                 this.XYOff.X = FidParams[0];
                 this.XYOff.Y = FidParams[1];
-                uint nScratchStatus = bFound ? (uint)CaptureState.FOUND : (uint)CaptureState.NOT_FOUND;
-                this.nFidCaptureState = (int)nScratchStatus;
+                this.nFidCaptureState = bFound ? (int)CaptureState.FOUND : (int)CaptureState.NOT_FOUND;
                 // Offsets are not sent while the engraver is in ABORT, but the local offset and
                 // capture state are still updated.
                 if (this.EngraverState != (int)State.ABORT)
                 {
-                    SendFiducialOffset(this.FidParams, (int)nScratchStatus, this.AngleOfRotation);
+                    SendFiducialOffset(this.FidParams, this.nFidCaptureState, this.AngleOfRotation);
                 }
              }
 
@@ -1231,7 +1228,7 @@ namespace CameraRegistrationGui
 
             nFidCaptureState = (int)CaptureState.NOT_FOUND;
             // OrderBy puts the lowest (best) score first, and only that first record is used.
-            var sortedList = templateList.Cast<RegistratoinTemplateRecord>().OrderBy(record => record.Result);
+            var sortedList = templateList.OrderBy(record => record.Result);
             foreach (var item in sortedList)
             {
                 var end = 0;

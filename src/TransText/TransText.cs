@@ -298,8 +298,7 @@ namespace CameraRegistrationGui.TransText
 
         public String Get(int nTextID)
         {
-            String strText = Get(nTextID, m_strNotFound);
-            return strText;
+            return Get(nTextID, m_strNotFound);
         }
 
         public String Get(int nTextID, String defVal)
