@@ -172,7 +172,7 @@ namespace CameraRegistrationGui
 
             ISampleGrabber sampGrabber = null;
             IBaseFilter baseGrabFlt = null;
-            IPin pGrabOut = null; // grabber's input pin
+            IPin pGrabIn = null; // grabber's input pin
             IPin pCaptureOut = null;
             IPin pRendererIn = null;
 
@@ -261,7 +261,7 @@ namespace CameraRegistrationGui
                 ConfigureSampleGrabber(sampGrabber);
 
                 // Get the input pin from the grabber
-                pGrabOut = DsFindPin.ByDirection(baseGrabber, PinDirection.Input, 0);
+                pGrabIn = DsFindPin.ByDirection(baseGrabber, PinDirection.Input, 0);
 
                 // Create the Renderer object
                 IBaseFilter baseRend = new VideoRendererDefault() as IBaseFilter;
@@ -279,7 +279,7 @@ namespace CameraRegistrationGui
                 // win cam is goofy..  must connect capture and before the still
                 if (m_VidControl == null)
                 {
-                    hr = m_FilterGraph.Connect(m_pinStill, pGrabOut);
+                    hr = m_FilterGraph.Connect(m_pinStill, pGrabIn);
                     DsError.ThrowExceptionForHR(hr);
 
                     hr = m_FilterGraph.Connect(pCaptureOut, pRendererIn);
@@ -290,7 +290,7 @@ namespace CameraRegistrationGui
                     hr = m_FilterGraph.Connect(pCaptureOut, pRendererIn);
                     DsError.ThrowExceptionForHR(hr);
 
-                    hr = m_FilterGraph.Connect(m_pinStill, pGrabOut);
+                    hr = m_FilterGraph.Connect(m_pinStill, pGrabIn);
                     DsError.ThrowExceptionForHR(hr);
                 }
                 // Learn the video properties
@@ -346,10 +346,10 @@ namespace CameraRegistrationGui
                     Marshal.ReleaseComObject(pRendererIn);
                     pRendererIn = null;
                 }
-                if (pGrabOut != null)
+                if (pGrabIn != null)
                 {
-                    Marshal.ReleaseComObject(pGrabOut);
-                    pGrabOut = null;
+                    Marshal.ReleaseComObject(pGrabIn);
+                    pGrabIn = null;
                 }
             }
         }

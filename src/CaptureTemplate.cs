@@ -7,11 +7,11 @@ namespace CameraRegistrationGui
 {
     public struct RegistrationTemplateDefs
     {
-        public static bool MultipleRotTemplates = false;
         /// <summary>
         /// Being static, this flag is shared process-wide rather than held per struct value;
         /// changing it affects every user.
         /// </summary>
+        public static bool MultipleRotTemplates = false;
         public const int Interations = 10;
         public const double AngleIncrements = 0.25;
     }

@@ -161,7 +161,7 @@ namespace CameraRegistrationGui
                 string strSection = "COORDS";
                 string strKey = "";
                 int MAX_SIZE = 16;
-                System.Text.StringBuilder me = new System.Text.StringBuilder(MAX_SIZE + 1);
+                System.Text.StringBuilder sbCoords = new System.Text.StringBuilder(MAX_SIZE + 1);
                 if (nFidNumber == 0)
                 {
                     strKey = "1";
@@ -180,11 +180,11 @@ namespace CameraRegistrationGui
                 }
                 //To fetch the data from zoom.ini file
 
-                GetPrivateProfileString(strSection, strKey, "", me, MAX_SIZE, strFilePath);
+                GetPrivateProfileString(strSection, strKey, "", sbCoords, MAX_SIZE, strFilePath);
 
-                if (me.Length != 0)
+                if (sbCoords.Length != 0)
                 {
-                    string imagevalue = me.ToString();
+                    string imagevalue = sbCoords.ToString();
                     string[] points = imagevalue.Split(new Char[] { ',' });
 
                     point.X = Convert.ToInt16(points[0]);

@@ -1039,10 +1039,10 @@ namespace CameraRegistrationGui
              else
              {
                 var filutil = new FileUtilities();
-                var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
-                strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
+                var ilsdir = filutil.GetPELVEBEXDirectory("ULSILS", null);
+                strFidName = ilsdir + "fiducial" + m_JobIndex + ".bmp";
                 var jobFile = (strFidName + "\0").ToCharArray();
-                var sourcefile = exedir + "snapshot.bmp";
+                var sourcefile = ilsdir + "snapshot.bmp";
                 var sourceFidFile = (sourcefile + "\0").ToCharArray();
                 this.AngleOfRotation = 0;
                 FidDimXY[0] = m_FidDimension.X;
@@ -1076,14 +1076,14 @@ namespace CameraRegistrationGui
             bool bRet = true;
             this.AngleOfRotation = 0;
             var filutil = new FileUtilities();
-            var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
+            var ilsdir = filutil.GetPELVEBEXDirectory("ULSILS", null);
             var isRegPELVEBEX = nFidType == (int)RegistrationFiducialTypes.IMAGE_PATTERN ||
                            nFidType == (int)RegistrationFiducialTypes.PART_CLASSIFIER;
             // Image pattern and part classifier types share one camera template file; every other
             // type uses a template per job index.
-            strFidName = isRegPELVEBEX ? exedir + "camerafiducial.bmp" : exedir + "fiducial" + m_JobIndex + ".bmp";
+            strFidName = isRegPELVEBEX ? ilsdir + "camerafiducial.bmp" : ilsdir + "fiducial" + m_JobIndex + ".bmp";
             var jobFile = (strFidName + "\0").ToCharArray();
-            var sourcefile = exedir + "snapshot.bmp";
+            var sourcefile = ilsdir + "snapshot.bmp";
             var sourceFidFile = (sourcefile + "\0").ToCharArray();
             this.nFidCaptureState = MatchFiducial(jobFile, sourceFidFile, this.FidParams) ? (int)CaptureState.FOUND : (int)CaptureState.NOT_FOUND;
 
@@ -1107,12 +1107,12 @@ namespace CameraRegistrationGui
         {
             bool bRet = true;
             var filutil = new FileUtilities();
-            var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
+            var ilsdir = filutil.GetPELVEBEXDirectory("ULSILS", null);
             var isRegPELVEBEX = nFidType == (int)RegistrationFiducialTypes.IMAGE_PATTERN ||
                            nFidType == (int)RegistrationFiducialTypes.PART_CLASSIFIER;
-            strFidName = isRegPELVEBEX ? exedir + "camerafiducial.bmp" : exedir + "fiducial" + m_JobIndex + ".bmp";
+            strFidName = isRegPELVEBEX ? ilsdir + "camerafiducial.bmp" : ilsdir + "fiducial" + m_JobIndex + ".bmp";
             var jobFile = (strFidName + "\0").ToCharArray();
-            var sourcefile = exedir + "snapshot.bmp";
+            var sourcefile = ilsdir + "snapshot.bmp";
             var sourceFidFile = (sourcefile + "\0").ToCharArray();
             this.AngleOfRotation = 0;
             bool bMatched = FastMatch(jobFile, sourceFidFile, this.FidParams);
@@ -1156,14 +1156,14 @@ namespace CameraRegistrationGui
         public bool GenterateFiducialTemplate(int nFidType)
         {
             var filutil = new FileUtilities();
-            var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
+            var ilsdir = filutil.GetPELVEBEXDirectory("ULSILS", null);
             if (nFidType == (int)RegistrationFiducialTypes.IMAGE_PATTERN ||  nFidType == (int)RegistrationFiducialTypes.PART_CLASSIFIER )
             {
-                strFidName = exedir + "camerafiducial.bmp";
+                strFidName = ilsdir + "camerafiducial.bmp";
             }
             else
             {
-                strFidName = exedir + "fiducial" + m_JobIndex + ".bmp";
+                strFidName = ilsdir + "fiducial" + m_JobIndex + ".bmp";
             }
 
             // The old template is deleted first so a failed generation cannot leave a stale one in
@@ -1193,8 +1193,8 @@ namespace CameraRegistrationGui
         {
           
             var filutil = new FileUtilities();
-            var exedir = filutil.GetPELVEBEXDirectory("ULSILS", null);
-            var sourcefile = exedir + "snapshot.bmp";
+            var ilsdir = filutil.GetPELVEBEXDirectory("ULSILS", null);
+            var sourcefile = ilsdir + "snapshot.bmp";
             var jobFile = (strFidName + "\0").ToCharArray();
             var sourceFidFile = (sourcefile + "\0").ToCharArray();
             var templateList = new List<RegistratoinTemplateRecord>();
@@ -1204,7 +1204,7 @@ namespace CameraRegistrationGui
            for (uint count = 0; count < RegistrationTemplateDefs.Interations; count++)
             {
                 var angle = RegistratoinTemplateRecord.RotationAngle(count);
-                var regfile = exedir + "fiducial" + m_JobIndex + "-"+ count+".bmp";
+                var regfile = ilsdir + "fiducial" + m_JobIndex + "-"+ count+".bmp";
               
 
                 if (File.Exists(regfile))
