@@ -1362,8 +1362,6 @@ namespace CameraRegistrationGui
         public bool RequestFidInfo()
         {
             bool bRet = UCPCom.GetRegInfo(this.ReferenceFidLocations, this.FoundFidLocations, this.FidDimXY, this.SystemOffsetXY, ref this.m_Light, ref this.m_JobIndex, ref m_FidType, ref this.m_nFidCount);
-            // PixDimension is set back to its own value, which changes nothing.
-            this.PixDimension = this.m_PixDimension;
             this.m_FidDimension.X = this.FidDimXY[0];
             this.m_FidDimension.Y = this.FidDimXY[1];
 
