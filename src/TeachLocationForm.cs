@@ -370,7 +370,7 @@ namespace CameraRegistrationGui
             // inside the frame, or nothing is stored and an error is shown.
             ViewFidCenter.X = videoSizeXY.Width / 2 - ucpCom.FidOffset.X;
             ViewFidCenter.Y = videoSizeXY.Height / 2 - ucpCom.FidOffset.Y;
-            if (ViewFidCenter.X > 0 && ViewFidCenter.Y > 0 && ViewFidCenter.X < 704 && ViewFidCenter.Y < 480)
+            if (ViewFidCenter.X > 0 && ViewFidCenter.Y > 0 && ViewFidCenter.X < videoSizeXY.Width && ViewFidCenter.Y < videoSizeXY.Height)
             {
                 // PixDimension is divided by 1000 to give a per-pixel factor. With the default
                 // 745, an offset of 52 pixels adds (int)38.74 = 38 to X. The cast truncates toward
