@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CameraRegistrationGui.Tests
 {
-    /// <summary>UCPCom's find, match and template jobs through the ImageProcessor replacement.</summary>
+    /// <summary>UCPCom's mark finding, matching and template generation through the ImageProcessor replacement.</summary>
     public class MarkFindingTests
     {
         private static readonly Random Noise = new Random(1);

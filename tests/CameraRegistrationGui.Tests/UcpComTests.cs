@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CameraRegistrationGui.Tests
 {
-    /// <summary>UCPCom's engraver jobs against the engraver stand-in.</summary>
+    /// <summary>UCPCom's engraver link, job control, moves and registration data against the engraver stand-in.</summary>
     public class UcpComTests
     {
         [Theory]
